@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Runtime.Loader;
 using MelonLoader;
 
-[assembly: MelonInfo(typeof(Schedule2.Loader), Schedule2.Loader.Id, Schedule2.Loader.Ver, Schedule2.Loader.Author)]
+[assembly: MelonInfo(typeof(LumberjackMod.LumberCore), Schedule2.Loader.Id, Schedule2.Loader.Ver, Schedule2.Loader.Author)]
 [assembly: MelonGame("TVGS", "Schedule I")]
 
 namespace Schedule2
