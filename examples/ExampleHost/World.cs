@@ -34,7 +34,9 @@ public sealed class World
         Saves = saves;
         Directory.CreateDirectory(saves);
         MelonPreferences.Load(Path.Combine(saves, "MelonPreferences.cfg"));
-        new GameObject("Ground").AddComponent<BoxCollider>().size = new Vector3(500, 1, 500);
+        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+        ground.size = new Vector3(500, 1, 500);
+        ground.center = Vector3.down * 0.5f;
         Map.SetPixels(TreeAt.Select(p => new Color(p.x, p.y, p.z, 1.2f)).ToArray());
         var im = new GameObject("Instancing").AddComponent<InstancingManager>();
         im.BackedInstanceObjects.Add(new InstanceObjectData { Id = "Pine_Tree", PositionData = Map, InstanceCount = TreeAt.Length });
