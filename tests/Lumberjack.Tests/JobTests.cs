@@ -72,6 +72,9 @@ public class JobTests
         W.Run(6);
         Assert.Single(W.Piles);
         Assert.Equal(World.TreeAt[0].x, Assert.Single(Named("LJ_StumpHit")).position.x, 2);
+        W.Inventory.EquippedIndex = -1;
+        W.Frame();
+        Assert.False(Shows("Aim at a tree trunk"));
     }
 
     [Fact]

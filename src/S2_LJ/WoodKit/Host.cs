@@ -97,6 +97,7 @@ internal static class Host
     {
         ItemSlot slot = PlayerSingleton<PlayerInventory>.Instance?.EquippedSlot;
         ItemSpec s = Catalog.Get(slot?.ItemInstance?.ID);
+        _hint = null;
         if (s == null) return;
         Camera cam = Placement.GetCamera();
         Player pl = Player.Local;

@@ -73,8 +73,9 @@ internal static class Placement
     {
         hit = default;
         if (cam == null) return false;
+        bool found = false;
         foreach (var h in Physics.RaycastAll(cam.transform.position, cam.transform.forward, reach))
-            if (player == null || !h.collider.transform.IsChildOf(player.transform)) { hit = h; return true; }
-        return false;
+            if ((player == null || !h.collider.transform.IsChildOf(player.transform)) && (!found || h.distance < hit.distance)) { hit = h; found = true; }
+        return found;
     }
 }
