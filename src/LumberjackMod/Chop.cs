@@ -115,9 +115,9 @@ namespace LumberjackMod
             bool held = GameInput.GetButton(GameInput.ButtonCode.PrimaryClick);
             float now = Time.unscaledTime;
 
-            // Looking at a different tree part way through a cut starts it again.
-            if (_aimTrunk != null && _target != _aimTrunk) { _target = null; _progress = 0f; }
-            if (_aimStump != null && _stump != _aimStump) { _stump = null; _progress = 0f; }
+            // Looking at a different tree or stump part way through a cut starts it again.
+            if (_aimTrunk != null && _target != _aimTrunk) { _target = null; _stump = null; _progress = 0f; }
+            if (_aimStump != null && _stump != _aimStump) { _stump = null; _target = null; _progress = 0f; }
 
             if (_saw)
             {

@@ -100,12 +100,16 @@ public class JobTests
         Fell(1, "lj_chainsaw");
         Assert.Equal(2, Named("LJ_StumpHit").Length);
         W.Equip("lj_axe");
+        W.GoTo(2);
+        W.Frame();
+        W.Click();
         W.GoTo(0);
         W.LookAt(World.TreeAt[0] + Vector3.up * 0.2f);
-        W.Frame();
+        W.Run(0.1f);
         Assert.True(Shows("[Click] Dig up the stump"));
         for (int i = 0; i < LumberCore.AxeHits.Value / 2; i++) W.Click();
         Assert.True(Shows("Stump's out."));
+        Assert.True(W.Standing(2));
         W.Equip("lj_chainsaw");
         W.GoTo(1);
         W.LookAt(World.TreeAt[1] + Vector3.up * 0.2f);
