@@ -51,7 +51,7 @@ namespace LumberjackMod
         public static bool Held(ItemSpec s, Camera cam, Player pl, out string hint)
         {
             _heldFrame = Time.frameCount;
-            bool saw = s.Id == "lj_chainsaw";
+            bool saw = s.Id == LumberCore.SawId;
             if (saw != _saw)
             {
                 _progress = 0f;
@@ -212,7 +212,7 @@ namespace LumberjackMod
             }
             if (_view != null) UnityEngine.Object.Destroy(_view);
 
-            var src = Catalog.Get(_saw ? "lj_chainsaw" : "lj_axe")?.Template;
+            var src = Catalog.Get(_saw ? LumberCore.SawId : LumberCore.AxeId)?.Template;
             if (src == null) return;
             _view = UnityEngine.Object.Instantiate(src);
             _view.SetActive(true);

@@ -76,7 +76,7 @@ public sealed class LumberCore : MelonMod
 
             Catalog.Add(new ItemSpec
             {
-                Id = "lj_log",
+                Id = Logs.LogId,
                 Name = "Pine Log",
                 Kind = PlaceKind.Ground,
                 Price = 60f,
