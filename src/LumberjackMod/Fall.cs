@@ -62,7 +62,7 @@ namespace LumberjackMod
                     model = go.transform;
                     modelAt = go.transform.localPosition;
                     // How far this mesh reaches below the ground point.
-                    under = Mathf.Clamp((0f - (mesh.bounds.min.y + offset.y)) * c.S, 0f, 6f);
+                    under = Mathf.Clamp(-(mesh.bounds.min.y + offset.y) * c.S, 0f, 6f);
                 }
                 else
                 {
@@ -155,7 +155,7 @@ namespace LumberjackMod
             for (int i = 0; i < subs; i++) list[i] = m;
             _treeMats = list;
             _treeMesh = mesh;
-            S2_LJ.WoodKit.Kit.Log?.Msg((string)("Lumberjack: falling trees use the game's pine (" + subs + " part(s), " + how + ")."));
+            S2_LJ.WoodKit.Kit.Log?.Msg("Lumberjack: falling trees use the game's pine (" + subs + " part(s), " + how + ").");
             return list;
         }
 
@@ -170,7 +170,7 @@ namespace LumberjackMod
             for (int i = 0; i < 4; i++)
             {
                 float y = 3.2f + i * 1.8f;
-                float r = DropTime - i * 0.55f;
+                float r = 2.6f - i * 0.55f;
                 Part(root, PrimitiveType.Sphere, new Vector3(0, y, 0) * s, new Vector3(r * 2, 1.9f, r * 2) * s, _needles);
             }
         }

@@ -62,7 +62,7 @@ internal static class LumberModels
             UnityEngine.Object.Destroy(col);
         // Applied right to left: -90 degrees about X lays the axe down, then -40 degrees about Z
         // gives the lean.
-        mdl.transform.localRotation = Quaternion.Euler(0f, 0f, -40f) * Quaternion.Euler(-90f, 0f, 0f) * Quaternion.Euler(0f, 0f, 0f);
+        mdl.transform.localRotation = Quaternion.Euler(0f, 0f, -40f) * Quaternion.Euler(-90f, 0f, 0f);
         mdl.transform.localPosition = new Vector3(-0.15f, -0.25f, 0f);
         mdl.transform.localScale = new Vector3(1.6f, 1f, 1.6f);
         return holder;

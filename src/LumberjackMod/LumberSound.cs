@@ -50,22 +50,22 @@ internal static class LumberSound
     {
         if (_chop != null) return;
         _chop = Make("LJ_Chop", 0.35f, t =>
-            Mathf.Exp(-t * 26f) * (Mathf.Sin(6.2831855f * (150 - 140 * t) * t) * 0.8f + Noise() * 0.55f), 0.35f);
+            Mathf.Exp(-t * 26f) * (Mathf.Sin(2f * Mathf.PI * (150 - 140 * t) * t) * 0.8f + Noise() * 0.55f), 0.35f);
         _dig = Make("LJ_Dig", 0.30f, t => Mathf.Exp(-t * 18f) * Noise() * 0.6f, 0.2f);
         _crack = Make("LJ_Crack", 1.6f, t =>
         {
             var f = 180f + 90f * t + 25f * Mathf.Sin(t * 31f);
-            var tone = Mathf.Sin(6.2831855f * f * t) * (0.5f + 0.5f * Mathf.Sin(t * 55f)) * 0.35f * Mathf.Clamp01(t * 4f);
+            var tone = Mathf.Sin(2f * Mathf.PI * f * t) * (0.5f + 0.5f * Mathf.Sin(t * 55f)) * 0.35f * Mathf.Clamp01(t * 4f);
             var snap = t > 1.1f ? Noise() * Mathf.Exp(-(t - 1.1f) * 7f) * 0.7f : 0f;
             return tone + snap;
         }, 0.5f);
         _crash = Make("LJ_Crash", 2.2f, t =>
-            Mathf.Exp(-t * 6f) * Mathf.Sin(6.2831855f * (55 - 20 * t) * t) * 0.9f +
+            Mathf.Exp(-t * 6f) * Mathf.Sin(2f * Mathf.PI * (55 - 20 * t) * t) * 0.9f +
             Noise() * Mathf.Exp(-t * 2.4f) * 0.55f * Mathf.Clamp01(t * 30f), 0.6f);
 
         // Chainsaw loops: a sawtooth buzz plus a tone and noise, higher and rougher on a cut.
-        _sawIdle = Make("LJ_SawIdle", 1.0f, t => (t * 48f % 1f * 2f - 1f) * 0.25f + Mathf.Sin(6.2831855f * 96f * t) * 0.15f + Noise() * 0.05f, 0.6f);
-        _sawCut = Make("LJ_SawCut", 1.0f, t => (t * 120f % 1f * 2f - 1f) * 0.30f + Mathf.Sin(6.2831855f * 240f * t) * 0.15f + Noise() * 0.20f, 0.7f);
+        _sawIdle = Make("LJ_SawIdle", 1.0f, t => (t * 48f % 1f * 2f - 1f) * 0.25f + Mathf.Sin(2f * Mathf.PI * 96f * t) * 0.15f + Noise() * 0.05f, 0.6f);
+        _sawCut = Make("LJ_SawCut", 1.0f, t => (t * 120f % 1f * 2f - 1f) * 0.30f + Mathf.Sin(2f * Mathf.PI * 240f * t) * 0.15f + Noise() * 0.20f, 0.7f);
     }
 
     static void At(Vector3 p, AudioClip c, float v, float spatial = 0.7f, float pitch = 1f)
