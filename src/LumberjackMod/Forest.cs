@@ -378,7 +378,7 @@ internal static class Forest
             if (best == null) { Kit.Log?.Msg("Dev: no tree with a trunk nearby."); return; }
             Vector3 tp = best.transform.position;
             // Stand off the side you came from and look at the tree.
-            Vector3 away = (mine - tp);
+            Vector3 away = mine - tp;
             away.y = 0f;
             // Standing right on the trunk leaves no side to come from, so the back direction is
             // used.
@@ -493,10 +493,10 @@ internal static class Forest
         float now = Time.unscaledTime;
         if (now < _nextHeal) return;
         _nextHeal = now + 2f;
-        string now2 = CurSave();
+        string current = CurSave();
         // Both paths must be known; when they differ, the old save's trees stand back up and a map
         // reset is queued.
-        if (now2.Length > 0 && _savePath.Length > 0 && now2 != _savePath)
+        if (current.Length > 0 && _savePath.Length > 0 && current != _savePath)
         {
             Clear();
             // Clear turned loading off, so it is set again for this update to carry on.
@@ -504,7 +504,7 @@ internal static class Forest
             _resetPending = true;
             Kit.Log?.Msg("Lumberjack: a different save is loaded, so the last save's felled trees are back.");
         }
-        if (now2.Length > 0) _savePath = now2;
+        if (current.Length > 0) _savePath = current;
 
         // On a fresh visit the map list is rebuilt, and that rebuild runs Reset.
         if (_resetPending) Find();

@@ -47,9 +47,9 @@ internal static class Logs
         try
         {
             // Stand it on the ground the tree stood on - a log pile in the tree top would hang in the air.
-            if (Physics.Raycast(at + Vector3.up * 2.5f, Vector3.down, out RaycastHit gh, 6f, ~0,
+            if (Physics.Raycast(at + Vector3.up * 2.5f, Vector3.down, out RaycastHit hit, 6f, ~0,
                     QueryTriggerInteraction.Ignore))
-                at = gh.point;
+                at = hit.point;
             // Yaw in degrees from the fall direction on the ground: along (1,0,0) gives 0, along
             // (0,0,1) gives -90.
             float yaw = Mathf.Atan2(-along.z, along.x) * Mathf.Rad2Deg;
@@ -123,9 +123,9 @@ internal static class Logs
             // largest count that fits: with 5 left and room for 3, it tries 5 and 4, then adds 3.
             for (int k = n; k > 0; k--)
             {
-                ItemInstance ii = def.GetDefaultInstance(k);
-                if (ii == null || !inv.CanItemFitInInventory(ii, k)) continue;
-                inv.AddItemToInventory(ii);
+                ItemInstance item = def.GetDefaultInstance(k);
+                if (item == null || !inv.CanItemFitInInventory(item, k)) continue;
+                inv.AddItemToInventory(item);
                 return k;
             }
         }
@@ -147,14 +147,14 @@ internal static class Logs
     {
         try
         {
-            PawnShopInterface sh = Singleton<PawnShopInterface>.Instance;
+            PawnShopInterface shop = Singleton<PawnShopInterface>.Instance;
             // The check is made with a stack of ten.
-            ItemInstance ii = Il2CppScheduleOne.Registry.GetItem<ItemDefinition>(LogId)?.GetDefaultInstance(10);
-            if (sh == null || ii == null) { Kit.Log?.Msg($"Lumberjack: pawn check: shop {sh != null}, log {ii != null}."); return; }
-            Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppReferenceArray<ItemSlot> slots = sh.PawnSlots;
+            ItemInstance item = Il2CppScheduleOne.Registry.GetItem<ItemDefinition>(LogId)?.GetDefaultInstance(10);
+            if (shop == null || item == null) { Kit.Log?.Msg($"Lumberjack: pawn check: shop {shop != null}, log {item != null}."); return; }
+            Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppReferenceArray<ItemSlot> slots = shop.PawnSlots;
             // Only the first pawn slot's hard filters are checked.
-            bool takes = slots != null && slots.Length > 0 && slots[0].DoesItemMatchHardFilters(ii);
-            Kit.Log?.Msg($"Lumberjack: the Pawn Shop {(takes ? "takes" : "won't take")} Pine Logs; ten are worth about ${sh.GetItemValue(ii):0} to it.");
+            bool takes = slots != null && slots.Length > 0 && slots[0].DoesItemMatchHardFilters(item);
+            Kit.Log?.Msg($"Lumberjack: the Pawn Shop {(takes ? "takes" : "won't take")} Pine Logs; ten are worth about ${shop.GetItemValue(item):0} to it.");
         }
         catch (Exception e) { Kit.Log?.Warning("Lumberjack: pawn check (" + e.Message + ")."); }
     }
